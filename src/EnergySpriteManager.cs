@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class EnergySpriteManager : MonoBehaviour {
+	public bool CanClick = true;
+}
