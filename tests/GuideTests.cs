@@ -13,10 +13,15 @@ public class GuideTests {
 	readonly StringWriter log = new StringWriter();
 
 	public GuideTests() {
-		Engine.Reset();
 		PlayerPrefs.DeleteAll();
-		typeof(GameData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Restart();
 		Console.SetError(log);
+	}
+
+	// A new world, with the settings read again from PlayerPrefs
+	static void Restart() {
+		Engine.Reset();
+		typeof(GameData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 
 	static GuideManager Manager { get { return Object.FindObjectOfType(typeof(GuideManager)) as GuideManager; } }
@@ -157,8 +162,7 @@ public class GuideTests {
 		Assert.Equal(events + 1, FlurryAgent.events.Count);
 		Assert.Equal(1, Time.timeScale);
 
-		Engine.Reset();
-		typeof(GameData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		Restart();
 		Walk(0);
 		Assert.Null(Manager);
 		Assert.Equal(0, GuideButtons);
