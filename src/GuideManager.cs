@@ -34,7 +34,7 @@ public class GuideManager : MonoBehaviour {
 		/// -1000 marks "no own panel, reparented" for PushDownPanel; it must not be a depth a real
 		/// panel could have.
 		/// </summary>
-		int srcPanelDepth = -1000;		
+		int srcPanelDepth = originalPanelDepth;		
 		const int originalPanelDepth = -1000;
 		
 		/// <summary>
