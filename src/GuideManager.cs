@@ -578,8 +578,7 @@ public class GuideManager : MonoBehaviour {
 	{		
 		if(t)
 		{
-			Transform ret = null;
-			ret = t.Find(relativePath);
+			Transform ret = t.Find(relativePath);
 			if(ret)
 				return ret.gameObject;
 		}
