@@ -122,8 +122,8 @@ public class GuideManager : MonoBehaviour {
 			}
 			// Toggling go off and on makes NGUI rebuild its widgets under the new panel; the
 			// labels are then also marked dirty.
-			go.gameObject.SetActiveRecursively(false);
-			go.gameObject.SetActiveRecursively(true);
+			go.SetActiveRecursively(false);
+			go.SetActiveRecursively(true);
 			
 			SetChildrenDirty<UILabel>(go);
 		}
@@ -336,7 +336,7 @@ public class GuideManager : MonoBehaviour {
 			{
 				// Dimmer follows the button's active state, so the screen is not darkened while
 				// the button is hidden.
-				bool visible = srcButton.gameObject.active;
+				bool visible = srcButton.active;
 				GuideManager.Instance.dimmer.gameObject.active = visible;
 				
 				GuideManager.Instance.ripples.transform.position = srcButton.transform.position;

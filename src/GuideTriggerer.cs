@@ -17,7 +17,7 @@ public class GuideTriggerer : MonoBehaviour {
 	void OnTriggerEnter(Collider other)
 	{
 		//只触发一次
-		if(!triggered && (other.transform.root).name == "Player" && guideMngr)
+		if(!triggered && other.transform.root.name == "Player" && guideMngr)
 		{	
 			triggered = true;
 			StartCoroutine(DelayTrigger());
